@@ -152,17 +152,18 @@ namespace FASTER.EmailAgent
                         _inProcess = false;
                         return;
                     }
-                    // Returns without clearing _inProcess, so every later tick skips its work
-                    // until the service restarts.
+                    // The agent keeps running, so sending starts again once it is enabled.
                     if (!Convert.ToBoolean(_pmSchedulerInfo.SendScheduledNotification))
                     {
                         Logger.Warning(StringResources.AutoSendEmailsNotAllowed);
+                        _inProcess = false;
                         return;
                     }
                     List<DateTime> recurrences = _pmSchedulerInfo.GerRecurrenceDates();
-                    // FirstOrDefault yields DateTime.MinValue when nothing matches, which the
-                    // checks below treat as "no such occurrence".
-                    _previousOccurrenceDate = recurrences.Where(recurrenceDate => Convert.ToDateTime(recurrenceDate.ToShortDateString()) < currentDate).FirstOrDefault();
+                    // The recurrences are ascending, so the previous occurrence is the last one
+                    // before today. FirstOrDefault and LastOrDefault yield DateTime.MinValue when
+                    // nothing matches, which the checks below treat as "no such occurrence".
+                    _previousOccurrenceDate = recurrences.Where(recurrenceDate => Convert.ToDateTime(recurrenceDate.ToShortDateString()) < currentDate).LastOrDefault();
                     _todaysOccurrence = recurrences.Where(recurrenceDate => Convert.ToDateTime(recurrenceDate.ToShortDateString()) == currentDate).FirstOrDefault();
                     _nextOccurrenceDate = recurrences.Where(recurrenceDate => Convert.ToDateTime(recurrenceDate.ToShortDateString()) > currentDate).FirstOrDefault();
 

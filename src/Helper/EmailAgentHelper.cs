@@ -470,9 +470,9 @@ namespace FASTER.EmailAgent.Helper
                 ExceptionHandler exceptionHandler = new ExceptionHandler();
                 exceptionHandler.LogException(ex, ExceptionResources.AssetPmInfoListGet);
             }
-            // Unlike the other lookups, a failed PM list clears the pending flag instead of
-            // setting it.
-            isPendingEmails = false;
+            // Like the other lookups, a failed PM list leaves emails pending so a later run can
+            // retry.
+            isPendingEmails = true;
             return null;
         }
         #endregion

@@ -53,7 +53,7 @@ namespace FASTER.MembershipProvider
             {
                 return false;
             }
-            ApplicationContext.User = new ZENNOTIAPrincipal(new ZENNOTIAIdentity(user.UserID, user.UserName));
+            ApplicationContext.User = new ZENNOTIAPrincipal(new ZENNOTIAIdentity(user.UserName));
             return true;
         }
     }

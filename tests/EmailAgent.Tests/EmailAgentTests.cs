@@ -16,11 +16,19 @@ namespace FASTER.EmailAgent.Tests
     /// <summary>
     /// The agent's jobs against the faster database and the mail server that setup.sh starts
     /// </summary>
-    public class EmailAgentTests
+    public class EmailAgentTests : IDisposable
     {
         private const string Maildir = "/tmp/emailagent-mail/new";
 
         public EmailAgentTests()
+        {
+            Dispose();
+        }
+
+        /// <summary>
+        /// Empties the tables and the maildir that the tests fill
+        /// </summary>
+        public void Dispose()
         {
             Sql("truncate pm_scheduler, asset_pm, asset_contact, person_notification_assignment, person_notification_settings, notification_log, asset, person restart identity");
             foreach (string file in Directory.GetFiles(Maildir))

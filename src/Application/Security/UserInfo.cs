@@ -8,7 +8,6 @@ namespace FASTER.Application.Security
     /// </summary>
     public class UserInfo
     {
-        public int UserID { get; private set; }
         public string UserName { get; private set; }
         /// <summary>
         /// The stored, encrypted password
@@ -19,7 +18,7 @@ namespace FASTER.Application.Security
         /// </summary>
         public string TimeZone { get; private set; }
 
-        private const string Select = "select user_id, user_name, password, time_zone from users where ";
+        private const string Select = "select user_name, password, time_zone from users where ";
 
         /// <summary>
         /// Gets the user by name; an unknown name fails
@@ -41,7 +40,6 @@ namespace FASTER.Application.Security
         {
             return new UserInfo
             {
-                UserID = (int)record["user_id"],
                 UserName = (string)record["user_name"],
                 Password = (string)record["password"],
                 TimeZone = (string)record["time_zone"]

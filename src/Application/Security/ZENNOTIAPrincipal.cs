@@ -9,13 +9,11 @@ namespace FASTER.Application.Security
     /// </summary>
     public class ZENNOTIAIdentity : IIdentity
     {
-        public ZENNOTIAIdentity(int userID, string name)
+        public ZENNOTIAIdentity(string name)
         {
-            UserID = userID;
             Name = name;
         }
 
-        public int UserID { get; private set; }
         public string Name { get; private set; }
         public string AuthenticationType
         {

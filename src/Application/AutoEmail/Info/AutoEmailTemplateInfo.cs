@@ -10,7 +10,6 @@ namespace FASTER.Application.AutoEmail.Info
     public class STLAutoEmailTemplateInfo
     {
         public int AutoEmailTemplateID { get; private set; }
-        public string TemplateName { get; private set; }
 
         private STLAutoEmailTemplateInfo()
         { }
@@ -26,27 +25,24 @@ namespace FASTER.Application.AutoEmail.Info
 
         private void DataPortal_Fetch(object stlAutoEmailTemplateID)
         {
-            Database.Single("select auto_email_template_id, template_name from auto_email_template where stl_auto_email_template_id = @p0",
+            Database.Single("select auto_email_template_id from auto_email_template where stl_auto_email_template_id = @p0",
                 ExceptionResources.STLAutoEmailTemplateInfoGet, Read, stlAutoEmailTemplateID);
         }
 
         private STLAutoEmailTemplateInfo Read(IDataRecord record)
         {
             AutoEmailTemplateID = (int)record["auto_email_template_id"];
-            TemplateName = (string)record["template_name"];
             return this;
         }
     }
 
     /// <summary>
-    /// The sender, subject and body of an auto email template
+    /// The sender of an auto email template
     /// </summary>
     public class AutoEmailTemplateBodyInfo
     {
         public int AutoEmailTemplateID { get; private set; }
         public string EmailFrom { get; private set; }
-        public string Subject { get; private set; }
-        public string Body { get; private set; }
 
         private AutoEmailTemplateBodyInfo()
         { }
@@ -61,7 +57,7 @@ namespace FASTER.Application.AutoEmail.Info
 
         private void DataPortal_Fetch(object autoEmailTemplateID)
         {
-            Database.Single("select * from auto_email_template_body where auto_email_template_id = @p0",
+            Database.Single("select auto_email_template_id, email_from from auto_email_template_body where auto_email_template_id = @p0",
                 ExceptionResources.AutoEmailTemplateBodyInfoGet, Read, autoEmailTemplateID);
         }
 
@@ -69,8 +65,6 @@ namespace FASTER.Application.AutoEmail.Info
         {
             AutoEmailTemplateID = (int)record["auto_email_template_id"];
             EmailFrom = (string)record["email_from"];
-            Subject = (string)record["subject"];
-            Body = (string)record["body"];
             return this;
         }
     }

@@ -17,18 +17,9 @@ namespace FASTER.Application.AutoEmail.Info
         public string AdminEmailID { get; private set; }
         public string CcEmailID { get; private set; }
         public string BccEmailID { get; private set; }
-        /// <summary>
-        /// Date and time of the first occurrence
-        /// </summary>
-        public DateTime FirstOccurrence { get; private set; }
-        /// <summary>
-        /// Days between two occurrences
-        /// </summary>
-        public int RecurrenceDays { get; private set; }
-        /// <summary>
-        /// The last day an occurrence may fall on
-        /// </summary>
-        public DateTime EndDate { get; private set; }
+        private DateTime _firstOccurrence;
+        private int _recurrenceDays;
+        private DateTime _endDate;
 
         private PmSchedulerInfo()
         { }
@@ -49,7 +40,7 @@ namespace FASTER.Application.AutoEmail.Info
         public List<DateTime> GerRecurrenceDates()
         {
             List<DateTime> dates = new List<DateTime>();
-            for (DateTime date = FirstOccurrence; date.Date <= EndDate.Date; date = date.AddDays(RecurrenceDays))
+            for (DateTime date = _firstOccurrence; date.Date <= _endDate.Date; date = date.AddDays(_recurrenceDays))
             {
                 dates.Add(date);
             }
@@ -70,9 +61,9 @@ namespace FASTER.Application.AutoEmail.Info
             AdminEmailID = (string)record["admin_email_id"];
             CcEmailID = (string)record["cc_email_id"];
             BccEmailID = (string)record["bcc_email_id"];
-            FirstOccurrence = (DateTime)record["first_occurrence"];
-            RecurrenceDays = (int)record["recurrence_days"];
-            EndDate = (DateTime)record["end_date"];
+            _firstOccurrence = (DateTime)record["first_occurrence"];
+            _recurrenceDays = (int)record["recurrence_days"];
+            _endDate = (DateTime)record["end_date"];
             return this;
         }
         #endregion

@@ -176,7 +176,8 @@ namespace FASTER.EmailAgent
                         {
                             EmailAgentHelper.SendAutoEmails(ref _isPendingEmails, _previousOccurrenceDate, _todaysOccurrence,
                                 _nextOccurrenceDate, _isServiceRestart, _pmSchedulerInfo);
-                            _isPendingEmails = false;
+                            // _isPendingEmails keeps what SendAutoEmails set, so emails left pending
+                            // are retried on the following ticks.
                             _isServiceRestart = false;
                         }
                         else

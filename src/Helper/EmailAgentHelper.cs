@@ -578,8 +578,8 @@ namespace FASTER.EmailAgent.Helper
 
                     var emailcont = toList.Select(contact => contact.Key).Distinct();
                     // This static field is shared across calls and is also read by the catch
-                    // blocks here and in InformUserForLastOccurrence, so their log messages show
-                    // the most recently built To line, not necessarily the current one.
+                    // block here, so its log message shows the most recently built To line, not
+                    // necessarily the current one.
                     emailContactToList = string.Join(",", emailcont);
 
                     // Email Body Setup
@@ -726,7 +726,7 @@ namespace FASTER.EmailAgent.Helper
             catch (Exception ex)
             {
                 ExceptionHandler exceptionHandler = new ExceptionHandler();
-                exceptionHandler.LogException(ex, string.Format(ExceptionResources.EmailDeliveryFailed, emailContactToList));
+                exceptionHandler.LogException(ex, string.Format(ExceptionResources.EmailDeliveryFailed, emailTo));
             }
         }
         #endregion

@@ -61,6 +61,26 @@ namespace FASTER.EmailAgent.Tests
         }
 
         [Fact]
+        public void TickOnTheOccurrenceDayKeepsFailedEmailsPending()
+        {
+            Assets();
+            Scheduler(DateTime.Today, 7, DateTime.Today.AddDays(30), true);
+            EmailAgent agent = Start();
+            Sql("alter table asset_pm rename to asset_pm_away");
+            try
+            {
+                Run(agent, "timer_Elapsed", null, null);
+            }
+            finally
+            {
+                Sql("alter table asset_pm_away rename to asset_pm");
+            }
+            Assert.Empty(Mails());
+            Assert.True((bool)Field(agent, "_isPendingEmails"));
+            Run(agent, "OnStop");
+        }
+
+        [Fact]
         public void SendAutoEmailsMailsContactAndMatrixPersonAndLogsEach()
         {
             Assets();

@@ -159,7 +159,7 @@ namespace FASTER.EmailAgent
                         _inProcess = false;
                         return;
                     }
-                    List<DateTime> recurrences = _pmSchedulerInfo.GerRecurrenceDates();
+                    List<DateTime> recurrences = _pmSchedulerInfo.GetRecurrenceDates();
                     // The recurrences are ascending, so the previous occurrence is the last one
                     // before today. FirstOrDefault and LastOrDefault yield DateTime.MinValue when
                     // nothing matches, which the checks below treat as "no such occurrence".

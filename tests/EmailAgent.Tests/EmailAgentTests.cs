@@ -137,7 +137,7 @@ namespace FASTER.EmailAgent.Tests
         public void RecurrenceDatesRunEveryNDaysToTheEndDate()
         {
             Scheduler(new DateTime(2026, 1, 1, 9, 30, 0), 10, new DateTime(2026, 1, 31), true);
-            Assert.Equal(new[] { 1, 11, 21, 31 }.Select(day => new DateTime(2026, 1, day, 9, 30, 0)), PmSchedulerInfo.GetInfo().GerRecurrenceDates());
+            Assert.Equal(new[] { 1, 11, 21, 31 }.Select(day => new DateTime(2026, 1, day, 9, 30, 0)), PmSchedulerInfo.GetInfo().GetRecurrenceDates());
         }
 
         [Fact]

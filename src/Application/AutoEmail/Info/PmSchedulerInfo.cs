@@ -37,7 +37,7 @@ namespace FASTER.Application.AutoEmail.Info
         /// <summary>
         /// The occurrences, ascending: the first one, then every RecurrenceDays days while on or before the end date
         /// </summary>
-        public List<DateTime> GerRecurrenceDates()
+        public List<DateTime> GetRecurrenceDates()
         {
             List<DateTime> dates = new List<DateTime>();
             for (DateTime date = _firstOccurrence; date.Date <= _endDate.Date; date = date.AddDays(_recurrenceDays))

@@ -107,7 +107,7 @@ namespace FASTER.EmailAgent.Helper
         }
         #endregion
 
-        #region SendAutoEmais
+        #region SendAutoEmails
 
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace FASTER.EmailAgent.Helper
                                          Nullable<DateTime> previousOccurrenceDate,
                                          DateTime todaysOccurrence,
                                          Nullable<DateTime> nextOccurrenceDate,
-                                         bool _isServiceRestart, PmSchedulerInfo pmSchedulerInfo)
+                                         bool isServiceRestart, PmSchedulerInfo pmSchedulerInfo)
         {
             try
             {
@@ -217,7 +217,7 @@ namespace FASTER.EmailAgent.Helper
                     return;
 
                 //if service restart situation arises 
-                if (_isServiceRestart)
+                if (isServiceRestart)
                     isPendingEmails = false;
 
                 //Gets asset Pm list
@@ -836,26 +836,26 @@ namespace FASTER.EmailAgent.Helper
             notifiCategoryCriteria.NotificationCategoryID = Convert.ToInt32(notificationCategory);
             notifiCategoryCriteria.ReferenceID = referenceID;
 
-            PersonNotificationAssignmentInfoList _personNotificationAssignmentInfoList = PersonNotificationAssignmentInfoList.GetInfoListForEmailAgentUser(notifiCategoryCriteria);
-            PersonNotificationSettingsInfo _individualPeronNotificationSettingsInfo = null;
-            foreach (PersonNotificationAssignmentInfo personNotificationAssignmentInfo in _personNotificationAssignmentInfoList)
+            PersonNotificationAssignmentInfoList personNotificationAssignmentInfoList = PersonNotificationAssignmentInfoList.GetInfoListForEmailAgentUser(notifiCategoryCriteria);
+            PersonNotificationSettingsInfo individualPersonNotificationSettingsInfo = null;
+            foreach (PersonNotificationAssignmentInfo personNotificationAssignmentInfo in personNotificationAssignmentInfoList)
             {
                 notifiCategoryCriteria.PersonNotificationSettingsID = personNotificationAssignmentInfo.PersonNotificationSettingsID;
-                _individualPeronNotificationSettingsInfo = PersonNotificationSettingsInfo.GetInfoListForEmailAgentUser(notifiCategoryCriteria);
+                individualPersonNotificationSettingsInfo = PersonNotificationSettingsInfo.GetInfoListForEmailAgentUser(notifiCategoryCriteria);
                 // Only settings linked to a real person (PersonID above zero) can add a recipient.
-                if (_individualPeronNotificationSettingsInfo != null && _individualPeronNotificationSettingsInfo.PersonID > 0)
+                if (individualPersonNotificationSettingsInfo != null && individualPersonNotificationSettingsInfo.PersonID > 0)
                 {
                     // The call in this class always passes Email, so this check always passes
                     // there.
                     if (notificationCategoryType.Equals(NotificationCategoryType.Email) || notificationCategoryType.Equals(NotificationCategoryType.Application))
                     {
-                        if (_individualPeronNotificationSettingsInfo.SendEmailNotification)
+                        if (individualPersonNotificationSettingsInfo.SendEmailNotification)
                         {
-                            PersonInfo _personInfo = PersonInfo.GetInfo(_individualPeronNotificationSettingsInfo.PersonID);
+                            PersonInfo personInfo = PersonInfo.GetInfo(individualPersonNotificationSettingsInfo.PersonID);
                             // Persons without an email are skipped, and an address already present
                             // keeps its first entry because Dictionary.Add throws on duplicates.
-                            if (!String.IsNullOrEmpty(_personInfo.Email) && !toList.ContainsKey(_personInfo.Email))
-                                toList.Add(_personInfo.Email, new List<string>() { "Email" , "PersonID", _personInfo.PersonID.ToString() });
+                            if (!String.IsNullOrEmpty(personInfo.Email) && !toList.ContainsKey(personInfo.Email))
+                                toList.Add(personInfo.Email, new List<string>() { "Email" , "PersonID", personInfo.PersonID.ToString() });
                         }
                     }
                 }

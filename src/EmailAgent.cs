@@ -153,7 +153,7 @@ namespace FASTER.EmailAgent
                         return;
                     }
                     // The agent keeps running, so sending starts again once it is enabled.
-                    if (!Convert.ToBoolean(_pmSchedulerInfo.SendScheduledNotification))
+                    if (!_pmSchedulerInfo.SendScheduledNotification)
                     {
                         Logger.Warning(StringResources.AutoSendEmailsNotAllowed);
                         _inProcess = false;

@@ -231,7 +231,7 @@ namespace FASTER.EmailAgent.Helper
                 {
                     // A fresh recipient map per asset keeps recipients of one asset from leaking
                     // into another's email.
-                    Dictionary<string, List<string>> toList = new Dictionary<string, List<string>>() { };
+                    Dictionary<string, List<string>> toList = new Dictionary<string, List<string>>();
 
                     // get Organization from assetID(15967)
                     string referenceID = AssetInfo.GetAssetOrganization(assetPmInfo.AssetID);
@@ -586,12 +586,12 @@ namespace FASTER.EmailAgent.Helper
                     AutoEmailMessageBodyGenerate autoEmailMessageBodyGenerate = new AutoEmailMessageBodyGenerate(); 
                     // The body is generated for the chosen person; a false result sends nothing
                     // and marks the asset pending.
-                    if (autoEmailMessageBodyGenerate.GenerateMessageBody(assetPmInfo.AssetID, assetPmInfo.Pm, (FASTER.Application.Common.StringResources.PmAutoEmailTemplate), Convert.ToInt32(contactPerId)))
+                    if (autoEmailMessageBodyGenerate.GenerateMessageBody(assetPmInfo.AssetID, assetPmInfo.Pm, FASTER.Application.Common.StringResources.PmAutoEmailTemplate, Convert.ToInt32(contactPerId)))
                     {
                         Logger.RegressionTest(string.Format("EmailAgentHelper::SendEmails - {0} | {1} | {2} | {3}", "To:" + emailContactToList, "Cc:" + ccEmailID, "Bcc:" + bccEmailID
                                               , "From:" +autoEmailTemplateBodyInfo.EmailFrom));
                         // Send email to related contact
-                        AutoEmailSend autoEmailSend = new AutoEmailSend(emailContactToList.ToString()
+                        AutoEmailSend autoEmailSend = new AutoEmailSend(emailContactToList
                                                                        , ccEmailID
                                                                        , bccEmailID
                                                                        , autoEmailTemplateBodyInfo.EmailFrom
